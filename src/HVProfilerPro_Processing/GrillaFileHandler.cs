@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using Utility.Extensions;
 
-namespace HVProfilerPro_Processing
+namespace HVProfilerProProcessing
 {
 	internal class GrillaFileHandler
 	{
@@ -162,7 +162,7 @@ namespace HVProfilerPro_Processing
 								}
 								else if (Response[0].Equals("Trace length"))
 								{
-									string[] time = Response[1].Split(sep3, 3, StringSplitOptions.RemoveEmptyEntries);
+									string[] time = Response[1].Split(sep3, StringSplitOptions.RemoveEmptyEntries);
 									if (time.Length == 3)
 									{
 										int.TryParse(time[0], out Hour);
