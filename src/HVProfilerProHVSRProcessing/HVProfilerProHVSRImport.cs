@@ -978,7 +978,7 @@ namespace HVProfilerProHVSRProcessing
                         }
 
                         //if the next time slice is new, save out the total power for the location
-                        if (hVVTimeSlice.iGetInt(nPosition) == 0 || nPosition == hVAvXYZ[0].iLen() - 1)
+                        if (hVVTimeSlice.iGetInt(nPosition) == 0 || iStat == hVAvXYZ[0].iLen() - 1)
                         {
                             if (iPos >= 0)
                             {   //If this is not the begining of the line store the total power
