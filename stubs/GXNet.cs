@@ -127,7 +127,6 @@ namespace GeoEngine.Core.GXNet
 
         public int GeoGXHandle { get; private set; }
         public int iLen() { return rows.Count; }
-        public int iWidth() { return cols; }
 
         public void SetLn(int iRows)
         {

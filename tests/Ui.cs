@@ -135,11 +135,12 @@ namespace HVProfilerPro.Tests
             int lineSymb = lines.iGetInt(1, lines.iFindItem(0, line));
             int chan = db.FindChan(channel);
             Assert.NotEqual(-1, chan);
-            CVA va = CVA.CreateExt(5, 0, db.iGetColVA(chan));
-            if (db.iGetColVA(chan) > 1)
+            int width = db.iGetColVA(chan);
+            if (width > 1)
             {
+                CVA va = CVA.CreateExt(5, 0, width);
                 db.GetChanVA(lineSymb, chan, va);
-                return Enumerable.Range(0, va.iLen()).Select(r => Enumerable.Range(0, va.iWidth()).Select(c => va.rGetReal(r, c)).ToArray()).ToArray();
+                return Enumerable.Range(0, va.iLen()).Select(r => Enumerable.Range(0, width).Select(c => va.rGetReal(r, c)).ToArray()).ToArray();
             }
             CVV vv = CVV.CreateExt(5, 0);
             db.GetChanVV(lineSymb, chan, vv);
