@@ -1,9 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Geosoft.GX.Controls;
-using HVProfilerProHGenerateHVSRGrid;
 using Xunit;
 
 namespace HVProfilerPro.Tests
@@ -21,7 +21,7 @@ namespace HVProfilerPro.Tests
             return database;
         }
 
-        private static System.Collections.Generic.List<string> Grid(string database, string spacing, string velocity = null, bool log = false)
+        private static List<string> Grid(string database, string spacing, string velocity = null, bool log = false)
         {
             HVProfilerProHGenerateHVSRGrid.HVProfilerProHGenerateHVSRGrid form = new HVProfilerProHGenerateHVSRGrid.HVProfilerProHGenerateHVSRGrid();
             return Ui.Drive(form, () =>
