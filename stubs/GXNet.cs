@@ -63,13 +63,13 @@ namespace GeoEngine.Core.GXNet
         public void SetReal(int i, double value)
         {
             if (i >= iLength()) SetLen(i + 1);
-            if (IsString) str[i] = ToText(value); else num[i] = Store(value);
+            if (IsString) str[i] = ToText(value); else num[i] = Store(type, value);
         }
         public void SetInt(int i, int value) { SetReal(i, value == Constant.iDUMMY ? Constant.rDUMMY : value); }
         public void SetString(int i, string value)
         {
             if (i >= iLength()) SetLen(i + 1);
-            if (IsString) str[i] = value ?? ""; else num[i] = Store(ToReal(value));
+            if (IsString) str[i] = value ?? ""; else num[i] = Store(type, ToReal(value));
         }
 
         public double rGetReal(int i)
@@ -101,7 +101,8 @@ namespace GeoEngine.Core.GXNet
             }
         }
 
-        private double Store(double value) { return type == Constant.GS_LONG && value != Constant.rDUMMY ? Math.Round(value) : value; }
+        /// <summary>The value as a channel or VV of the type keeps it: integers are rounded.</summary>
+        internal static double Store(int iType, double value) { return iType == Constant.GS_LONG && value != Constant.rDUMMY ? Math.Round(value) : value; }
 
         internal static int ToInt(double value) { return value == Constant.rDUMMY ? Constant.iDUMMY : (int)Math.Round(value); }
         internal static double ToReal(string value)
@@ -118,12 +119,11 @@ namespace GeoEngine.Core.GXNet
     public class CVA : IDisposable
     {
         private static int nextHandle = 1;
-        internal readonly int type;
         internal readonly int cols;
         internal List<double[]> rows = new List<double[]>();
 
-        private CVA(int iType, int iRows, int iCols) { type = iType; cols = Math.Max(iCols, 1); GeoGXHandle = nextHandle++; SetLn(iRows); }
-        public static CVA CreateExt(int iType, int iRows, int iCols) { return new CVA(iType, iRows, iCols); }
+        private CVA(int iRows, int iCols) { cols = Math.Max(iCols, 1); GeoGXHandle = nextHandle++; SetLn(iRows); }
+        public static CVA CreateExt(int iType, int iRows, int iCols) { return new CVA(iRows, iCols); }
 
         public int GeoGXHandle { get; private set; }
         public int iLen() { return rows.Count; }
@@ -397,9 +397,7 @@ namespace GeoEngine.Core.GXNet
                 List<double[]> data = new List<double[]>();
                 for (int i = 0; i < hVV.iLength(); i++)
                 {
-                    double d = hVV.rGetReal(i);
-                    if (c.Type == Constant.GS_LONG && d != Constant.rDUMMY) d = Math.Round(d);
-                    data.Add(new[] { d });
+                    data.Add(new[] { CVV.Store(c.Type, hVV.rGetReal(i)) });
                 }
                 l.Num[iChan] = data;
             }
