@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using GeoEngine.Core.GXNet;
+using Geosoft.Desktop.GXNet;
 using Geosoft.GX.Controls;
 using HVProfilerProProcessing;
 using Xunit;
@@ -78,8 +79,17 @@ namespace HVProfilerPro.Tests
             Assert.EndsWith("Number of duplicates: 3", Assert.Single(Ui.Import(grilla, database)));
             Assert.Equal(3, Ui.Column(database, "L100", "Station").Length);
 
-            var refused = Ui.Import(Ui.Grilla(Path.Combine(folder, "site26.dat"), "L100, 26", Sample), database, "30");
+            string site26 = Ui.Grilla(Path.Combine(folder, "site26.dat"), "L100, 26", Sample);
+            var refused = Ui.Import(site26, database, "30");
             Assert.Equal("Inconsistent Data: The time slice width for the Grilla data file is not the same as that defined in the selected database", Assert.Single(refused));
+            Assert.Equal(3, Ui.Column(database, "L100", "Station").Length);
+
+            // Without the slice width in its META, the durations of the stored slices (all 60 s) are checked instead.
+            CEDB edb = CEDB.Load(database);
+            edb.Lock().SetMETA(CMETA.Create());
+            edb.UnLock();
+            refused = Ui.Import(site26, database, "30");
+            Assert.Equal("Inconsistent Data: The time slice width selected for the data file import is not the same as that defined in the selected database", Assert.Single(refused));
             Assert.Equal(3, Ui.Column(database, "L100", "Station").Length);
         }
 

@@ -306,7 +306,7 @@ namespace HVProfilerProProcessing
                 if (MyGrillaFileHandler.GrillaDataRead == 0)
                 {
                     int iLoaded = MyGrillaFileHandler.LoadGrillaData;
-                    if (iLoaded == 0)
+                    if (iLoaded <= 0)
                     {
                         Cursor.Current = Cursors.Default;
                         MessageBox.Show("There was a problem decoding the Grilla data", "File error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -355,7 +355,7 @@ namespace HVProfilerProProcessing
                     if (indLine == -1)
                     {
                         if (doLog) logtext.WriteLine("Creation of line " + sLineNumber + " failed" + Environment.NewLine);
-                        if (doLog) logtext.Close();
+                        if (doLog) { logtext.Close(); doLog = false; }
                         Cursor.Current = Cursors.Default;
                         MessageBox.Show("Creation of line " + sLineNumber + " failed", "CreateSymb", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         if (bLock) hEDB.UnLock();
@@ -367,7 +367,7 @@ namespace HVProfilerProProcessing
                     if (indLine == -1)
                     {
                         if (doLog) logtext.WriteLine("Selection of line " + sLineNumber + " failed" + Environment.NewLine);
-                        if (doLog) logtext.Close();
+                        if (doLog) { logtext.Close(); doLog = false; }
                         Cursor.Current = Cursors.Default;
                         MessageBox.Show("Selection of line " + sLineNumber + " failed", "iFindItem", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         if (bLock) hEDB.UnLock();
@@ -378,7 +378,7 @@ namespace HVProfilerProProcessing
                 if (lineSymb == -2147483647)
                 {
                     if (doLog) logtext.WriteLine("Creation of line symbol for " + sLineNumber + " failed" + Environment.NewLine);
-                    if (doLog) logtext.Close();
+                    if (doLog) { logtext.Close(); doLog = false; }
                     Cursor.Current = Cursors.Default;
                     MessageBox.Show("Creation of line symbol for " + sLineNumber + " failed", "lineLST.iGetInt " + indLine.ToString("0"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     if (bLock) hEDB.UnLock();
@@ -474,7 +474,7 @@ namespace HVProfilerProProcessing
                     set_VV_length(iFirstDummy);
                 }
                 if (doLog) logtext.WriteLine("Store the data into the database" + Environment.NewLine);
-                store_VV_data();
+                if (store_VV_data() == -1) return -1;
                 return 0;
             }
             catch (Exception ex)
@@ -666,7 +666,7 @@ namespace HVProfilerProProcessing
             }
         }
 
-        private void store_VV_data()
+        private int store_VV_data()
         {
             try
             {
@@ -696,12 +696,14 @@ namespace HVProfilerProProcessing
                 {
                     OasisAPI.OasisAPIutilities.SaveChannelVA(hDB, lineSymb, iChanDataCols[iCol], hVADataCols[iCol]);
                 }
+                return 0;
             }
             catch (Exception ex)
             {
                 if (ex.Message.Length > 0) MessageBox.Show(ex.Message, this.Text + " " + MethodBase.GetCurrentMethod().Name, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 CSYS.iClearErrAP();
                 Cursor.Current = Cursors.Default;
+                return -1;
             }
         }
 
@@ -905,7 +907,7 @@ namespace HVProfilerProProcessing
                                 }
                                 if (Math.Abs(dMax - MyGrillaFileHandler.GrillaFileHeader.SampleRate) > 0.1)
                                 {
-                                    if (dMax != MyGrillaFileHandler.GrillaFileHeader.SampleRate)
+                                    if (dMax != -1e+32)
                                     {
                                         MessageBox.Show("The time sample rate for the data file import is not the same as that defined in the selected database", "Inconsistent Data", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                         bCheckExisting = false;
@@ -925,13 +927,13 @@ namespace HVProfilerProProcessing
                                         {
                                             iMaxDuration = hVVCheckDuration.iGetInt(iRow);
                                         }
-                                        else if (hVVCheckDuration.iGetInt(iRow) < iMinDuration)
+                                        if (hVVCheckDuration.iGetInt(iRow) < iMinDuration)
                                         {
                                             iMinDuration = hVVCheckDuration.iGetInt(iRow);
                                         }
                                     }
                                 }
-                                if (iMinDuration < iMaxDuration)
+                                if (iMinDuration <= iMaxDuration)
                                 {
                                     if (iMinDuration != iTimeSliceNum)
                                     {
@@ -1064,7 +1066,7 @@ namespace HVProfilerProProcessing
                         hEDB.Dispose();
                     }
                 }
-                if (doLog)
+                if (doLog && logtext != null)
                 {
                     logtext.Close();
                 }

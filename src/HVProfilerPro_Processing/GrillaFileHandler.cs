@@ -187,7 +187,7 @@ namespace HVProfilerProProcessing
 									char[] a = new char[System.Text.Encoding.ASCII.GetCharCount(result, 0, result.Length)];
 									System.Text.Encoding.ASCII.GetChars(result, 0, result.Length, a, 0);
 									string temp = new string(a);
-									temp.Trim();
+									temp = temp.Trim();
 									MyGrillaHeader.Longitude = WDUtils.decode_dms(temp, 1);
 								}
 								else if (Response[0].StartsWith("Altitude"))
@@ -292,6 +292,7 @@ namespace HVProfilerProProcessing
 								}
 							}
 						}
+						if (errors > 0) FileValid = false;
 					}
 				}
 			}
