@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using GeoEngine.Core.GXNet;
+using Geosoft.Desktop.GXNet;
 using Xunit;
 
 namespace HVProfilerPro.Tests
@@ -56,7 +58,7 @@ namespace HVProfilerPro.Tests
         }
 
         [Fact]
-        public void RefusesADatabaseWithoutTheDataChannelsOrThatDoesNotExist()
+        public void RefusesADatabaseWithoutTheDataChannelsOrLinesOrThatDoesNotExist()
         {
             string folder = Ui.NewFolder();
             string database = Path.Combine(folder, "accel.gdb");
@@ -64,6 +66,16 @@ namespace HVProfilerPro.Tests
 
             Assert.Equal(new[] { "Invalid Database: The specified database does not have the required data channels" }, Ui.Hvsr(database));
             Assert.All(Ui.Column(database, "L100", "DeltaF"), d => Assert.Equal(0, d));
+            Assert.Equal(0, CEDB.Load(database).iIsLocked());
+
+            string noLines = Path.Combine(folder, "nolines.gdb");
+            CDB.Create(noLines, "SUPER", "");
+            CDB db = CDB.Open(noLines, "SUPER", "");
+            foreach (string channel in new[] { "vX", "vY", "vZ" }) db.CreateSymbEx(channel, Constant.DB_SYMB_CHAN, 0, Constant.GS_DOUBLE, 1920);
+            db.Commit();
+            CEDB.Load(noLines);
+            Assert.Equal(new[] { "Invalid Database: The specified database does not contain any lines" }, Ui.Hvsr(noLines));
+            Assert.Equal(0, CEDB.Load(noLines).iIsLocked());
             Assert.Equal(new[] { "Invalid Database: The specified database does not exist" }, Ui.Hvsr(Path.Combine(folder, "missing.gdb")));
         }
     }

@@ -425,6 +425,7 @@ namespace HVProfilerProHVSRProcessing
                 OasisAPI.OasisAPIutilities.DisposeVV(ref hVVSpectrumFilterWidth);
 
                 //data
+                if (hVAvXYZ == null) return;
                 for (int i = 0; i < 3; i++)
                 {
                     OasisAPI.OasisAPIutilities.DisposeVA(ref hVAvXYZ[i]);
@@ -494,6 +495,7 @@ namespace HVProfilerProHVSRProcessing
 
 
                 labelProcessingStage.Visible = true;
+                progressBar_Process.Visible = true;
                 labelProcessingStage.Text = "Unload form parameters";
                 // get parameters from the form
                 int winWidth = Convert.ToInt32(comboBox_WindowWidth.Text);
@@ -546,6 +548,7 @@ namespace HVProfilerProHVSRProcessing
                         logtext.WriteLine("The specified database does not have the required data channels" + Environment.NewLine);
                     MessageBox.Show("The specified database does not have the required data channels", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     buttonProcessData.Enabled = true;
+                    process_cleanup(sDatabase);
                     return;
                 }
                 if (doLog)
@@ -566,6 +569,7 @@ namespace HVProfilerProHVSRProcessing
                         logtext.WriteLine("The specified database does not contain any lines" + Environment.NewLine);
                     MessageBox.Show("The specified database does not contain any lines", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     buttonProcessData.Enabled = true;
+                    process_cleanup(sDatabase);
                     return;
                 }
 
