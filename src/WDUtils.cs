@@ -101,10 +101,11 @@ public static class WDUtils
 
     /// <summary>
     /// Writes a Geosoft grid (version 2, uncompressed 4-byte floats): a 512-byte header, then ny rows of nx values from y0 up.
-    /// A cell scale of 0 keeps the cells dx by dy.
+    /// A cell scale other than 0 multiplies dx and dy; 0 keeps the cells dx by dy.
     /// </summary>
     public static void save_grid_array(string sFileName, int nx, int ny, double dx, double dy, double x0, double y0, double cellScale, float[,] data)
     {
+        if (cellScale != 0d) { dx *= cellScale; dy *= cellScale; }
         List<float> valid = new List<float>();
         foreach (float v in data)
             if (v > -1e31f) valid.Add(v);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Geosoft.Desktop.GXNet;
 using Geosoft.GX.Controls;
 using Xunit;
 
@@ -97,6 +98,7 @@ namespace HVProfilerPro.Tests
             Assert.Equal(new[] { "Invalid Database: The specified station spacing is invalid" }, Grid(database, ""));
             Assert.Equal(new[] { "Invalid Database: The specified database does not have the required spectral data channels" }, Grid(database, "10"));
             Assert.Empty(Directory.GetFiles(folder, "*.grd"));
+            Assert.Equal(0, CEDB.Load(database).iIsLocked());
         }
     }
 }

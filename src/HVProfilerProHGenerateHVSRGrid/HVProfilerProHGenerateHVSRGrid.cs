@@ -221,9 +221,10 @@ namespace HVProfilerProHGenerateHVSRGrid
 
             // Local variables
             CEDB v_edb = null;
-            CDB v_db;
+            CDB v_db = null;
             bool v_dbChanWasOpen = false;
             CLST v_lstLines = null;
+            System.IO.StreamWriter v_log = null;
 
             try
             {
@@ -286,6 +287,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 {
                     MessageBox.Show("The specified station spacing is invalid", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
+                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
                     return;
                 }
                 
@@ -299,6 +301,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                     {
                         MessageBox.Show("The specified velocity is invalid", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         buttonProcessData.Enabled = true;
+                        release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
                         return;
                     }
                 }
@@ -323,7 +326,6 @@ namespace HVProfilerProHGenerateHVSRGrid
                 CVV v_spectrumVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
                 CVV v_hvRatioVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
 
-                System.IO.StreamWriter v_log = null;
                 if (v_generateLog)
                 {
                     string v_fileNameNoExt = System.IO.Path.GetFileNameWithoutExtension(v_dbName);
@@ -374,6 +376,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("The specified database does not have the required spectral data channels" + Environment.NewLine);
                     MessageBox.Show("The specified database does not have the required spectral data channels", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
+                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
                     return;
                 }
 
@@ -394,6 +397,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("The specified database does not contain any lines" + Environment.NewLine);
                     MessageBox.Show("The specified database does not contain any lines", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
+                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
                     return;
                 }
 
@@ -430,6 +434,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("The specified database does not contain any data" + Environment.NewLine);
                     MessageBox.Show("The specified database does not contain any data", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
+                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
                     return;
                 }
                 if (v_generateLog)
@@ -439,6 +444,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 }
 
                 infoLabelLine.Visible = true;
+                progressBar_Process.Visible = true;
                 labelProcessingStage.Text = "Loop through the lines";
 
                 for (int l = 0; l < v_numLines; l++)
@@ -673,7 +679,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 labelProcessingStage.Visible = false;
                 progressBar_Process.Visible = false;
 
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < 4; i++)
                 {
                     v_v[i].Dispose();
                 }
@@ -685,6 +691,13 @@ namespace HVProfilerProHGenerateHVSRGrid
                 v_timeSliceVV.Dispose();
                 v_maskVV.Dispose();
                 v_horizonFreqVV.Dispose();
+                v_stationVV.Dispose();
+                v_sampleRateVV.Dispose();
+                v_deltaFVV.Dispose();
+                v_spectrumVV.Dispose();
+                v_hvRatioVV.Dispose();
+                v_LSTsymb.Dispose();
+                v_lstLines.Dispose();
 
                 if (v_dbChanWasOpen)
                 {
@@ -712,10 +725,33 @@ namespace HVProfilerProHGenerateHVSRGrid
                 if (ex.Message.Length > 0)
                     MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 CSYS.iClearErrAP();
+                release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
             }
             buttonProcessData.Enabled = true;
 
         }      
+
+        /// <summary>
+        /// Releases the database (unlocks it when it was loaded, otherwise closes it) and closes the log
+        /// </summary>
+        private void release_database(bool v_dbChanWasOpen, CEDB v_edb, CDB v_db, System.IO.StreamWriter v_log)
+        {
+            try
+            {
+                if (v_dbChanWasOpen)
+                    v_edb.UnLock();
+                else if (v_db != null)
+                    v_db.Dispose();
+                if (v_log != null)
+                    v_log.Close();
+            }
+            catch (Exception ex)
+            {
+                if (ex.Message.Length > 0)
+                    MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                CSYS.iClearErrAP();
+            }
+        }
 
         #region Component Designer generated code
 
