@@ -14,14 +14,16 @@ namespace OasisAPI
         /// </summary>
         public static int ReadChannelVV(CDB hDB, string sChanName, int iType, int lineSymb, CVV hVV, int iFormat)
         {
+            int iChan = -1;
             try
             {
-                int iChan = FindOrCreateChannel(hDB, sChanName, iType, 1, iFormat);
+                iChan = FindOrCreateChannel(hDB, sChanName, iType, 1, iFormat);
                 hDB.GetChanVV(lineSymb, iChan, hVV);
                 return iChan;
             }
             catch (Exception)
             {
+                if (iChan != -1) hDB.UnLockSymb(iChan);
                 CSYS.iClearErrAP();
                 return -1;
             }
@@ -32,9 +34,10 @@ namespace OasisAPI
         /// </summary>
         public static int ReadChannelVA(CDB hDB, string sChanName, int iType, int lineSymb, ref CVA hVA, ref int iWidth, int iFormat)
         {
+            int iChan = -1;
             try
             {
-                int iChan = FindOrCreateChannel(hDB, sChanName, iType, iWidth, iFormat);
+                iChan = FindOrCreateChannel(hDB, sChanName, iType, iWidth, iFormat);
                 iWidth = hDB.iGetColVA(iChan);
                 if ((object)hVA == null) hVA = CVA.CreateExt(iType, 0, iWidth);
                 hDB.GetChanVA(lineSymb, iChan, hVA);
@@ -42,6 +45,7 @@ namespace OasisAPI
             }
             catch (Exception)
             {
+                if (iChan != -1) hDB.UnLockSymb(iChan);
                 CSYS.iClearErrAP();
                 return -1;
             }
@@ -74,14 +78,16 @@ namespace OasisAPI
         /// </summary>
         public static int FindAndLockChannel(CDB hDB, string sChanName, int iType, ref int iChanType, int iFormat)
         {
+            int iChan = -1;
             try
             {
-                int iChan = FindOrCreateChannel(hDB, sChanName, iType, 1, iFormat);
+                iChan = FindOrCreateChannel(hDB, sChanName, iType, 1, iFormat);
                 iChanType = hDB.iGetChanType(iChan);
                 return iChan;
             }
             catch (Exception)
             {
+                if (iChan != -1) hDB.UnLockSymb(iChan);
                 CSYS.iClearErrAP();
                 return -1;
             }
