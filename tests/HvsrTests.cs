@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using GeoEngine.Core.GXNet;
 using Geosoft.Desktop.GXNet;
+using Geosoft.GX.Controls;
 using Xunit;
 
 namespace HVProfilerPro.Tests
@@ -64,7 +65,19 @@ namespace HVProfilerPro.Tests
             string database = Path.Combine(folder, "accel.gdb");
             Ui.Import(Ui.Grilla(Path.Combine(folder, "a.dat"), "L100, 25", Signal(2), channels: "NS aX Z"), database);
 
-            Assert.Equal(new[] { "Invalid Database: The specified database does not have the required data channels" }, Ui.Hvsr(database));
+            // Run after a database that has them, in the same dialog.
+            string good = Path.Combine(folder, "good.gdb");
+            Ui.Import(Ui.Grilla(Path.Combine(folder, "b.dat"), "L100, 25", Signal(2)), good);
+            HVProfilerProHVSRProcessing.HVProfilerProHVSRImport form = new HVProfilerProHVSRProcessing.HVProfilerProHVSRImport();
+            var messages = Ui.Drive(form, () =>
+            {
+                foreach (string run in new[] { good, database })
+                {
+                    Ui.Get<FileEditControl>(form, "fileHVProfilerProDatabase").SetCurrentValue(run);
+                    Ui.Click(form, "buttonProcessData");
+                }
+            });
+            Assert.Equal(new[] { "HVSA: Processing complete", "Invalid Database: The specified database does not have the required data channels" }, messages);
             Assert.All(Ui.Column(database, "L100", "DeltaF"), d => Assert.Equal(0, d));
             Assert.Equal(0, CEDB.Load(database).iIsLocked());
 

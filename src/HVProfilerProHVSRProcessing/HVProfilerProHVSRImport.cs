@@ -520,6 +520,7 @@ namespace HVProfilerProHVSRProcessing
                 int nChan = lstChanName.iSize();
                 if (doLog)
                     logtext.WriteLine("Number of channel names: " + nChan.ToString("0") + Environment.NewLine);
+                nPosXYZ = new int[] { -1, -1, -1 };
                 for (int i = 0; i < nChan; i++)
                 {
                     string name = string.Empty;
