@@ -94,8 +94,7 @@ namespace HVProfilerProProcessing
 				}
 				else
 				{
-					double[,] ResponseData = new double[0, 0];
-					return ResponseData;
+					return new double[0, 0];
 				}
 			}
 		}
@@ -107,7 +106,7 @@ namespace HVProfilerProProcessing
 			MyGrillaHeader.Instrument = "";
 			MyGrillaHeader.NumberOfChannels = 0;
 			MyGrillaHeader.StartRecording = DateTime.MinValue;
-			MyGrillaHeader.StartRecording = DateTime.MinValue;
+			MyGrillaHeader.EndRecording = DateTime.MinValue;
 			MyGrillaHeader.Longitude = -999;
 			MyGrillaHeader.Latitude = -999;
 			MyGrillaHeader.Altitude = -1e32;
@@ -120,9 +119,9 @@ namespace HVProfilerProProcessing
 		private bool ReadGrillaFile(bool DoData)
 		{
 			string input;
-			string[] sep = {" ", "\t"};
-			string[] sep2 = {":", "="};
-			string[] sep3 = {"h", "'"};
+			string[] blankSeparators = {" ", "\t"};
+			string[] fieldSeparators = {":", "="};
+			string[] traceLengthSeparators = {"h", "'"};
 			int Hour = 0;
 			int Minutes = 0;
 			int Seconds = 0;
@@ -145,7 +144,7 @@ namespace HVProfilerProProcessing
 						else if (input.StartsWith("Site ID") || input.StartsWith("Instrument") || input.StartsWith("Data format") || input.StartsWith("No. of channels") || input.StartsWith("Sampling rate") ||
 							input.StartsWith("Trace length") || input.StartsWith("Latitude") || input.StartsWith("Longitude") || input.StartsWith("Altitude"))
 						{
-							string[] Response = input.Split(sep2, 2, StringSplitOptions.RemoveEmptyEntries);
+							string[] Response = input.Split(fieldSeparators, 2, StringSplitOptions.RemoveEmptyEntries);
 							if (Response.Length == 2)
 							{
 								if (Response[0].Equals("Site ID"))
@@ -162,7 +161,7 @@ namespace HVProfilerProProcessing
 								}
 								else if (Response[0].Equals("Trace length"))
 								{
-									string[] time = Response[1].Split(sep3, StringSplitOptions.RemoveEmptyEntries);
+									string[] time = Response[1].Split(traceLengthSeparators, StringSplitOptions.RemoveEmptyEntries);
 									if (time.Length == 3)
 									{
 										int.TryParse(time[0], out Hour);
@@ -192,18 +191,18 @@ namespace HVProfilerProProcessing
 								}
 								else if (Response[0].StartsWith("Altitude"))
 								{
-									string[] time = Response[1].Split(sep, 2, StringSplitOptions.RemoveEmptyEntries);
-									if (time.Length == 2)
+									string[] valueAndUnit = Response[1].Split(blankSeparators, 2, StringSplitOptions.RemoveEmptyEntries);
+									if (valueAndUnit.Length == 2)
 									{
-										double.TryParse(time[0], out MyGrillaHeader.Altitude);
+										double.TryParse(valueAndUnit[0], out MyGrillaHeader.Altitude);
 									}
 								}
 								else if (Response[0].Equals("Sampling rate"))
 								{
-									string[] time = Response[1].Split(sep, 2, StringSplitOptions.RemoveEmptyEntries);
-									if (time.Length == 2)
+									string[] valueAndUnit = Response[1].Split(blankSeparators, 2, StringSplitOptions.RemoveEmptyEntries);
+									if (valueAndUnit.Length == 2)
 									{
-										int.TryParse(time[0], out MyGrillaHeader.SampleRate);
+										int.TryParse(valueAndUnit[0], out MyGrillaHeader.SampleRate);
 									}
 								}
 							}
@@ -211,7 +210,7 @@ namespace HVProfilerProProcessing
 						}
 						else if (input.StartsWith("Start recording") || input.StartsWith("End recording"))
 						{
-							string[] Response = input.Split(sep2, 2, StringSplitOptions.RemoveEmptyEntries);
+							string[] Response = input.Split(fieldSeparators, 2, StringSplitOptions.RemoveEmptyEntries);
 							if (!Response[1].Contains("UTC"))
 							{
 								if (Response[0].Equals("Start recording"))
@@ -230,7 +229,7 @@ namespace HVProfilerProProcessing
 							// Parse the channel names
 							if (MyGrillaHeader.NumberOfChannels > 0)
 							{
-								ChannelNames = input.Split(sep, MyGrillaHeader.NumberOfChannels, StringSplitOptions.RemoveEmptyEntries);
+								ChannelNames = input.Split(blankSeparators, MyGrillaHeader.NumberOfChannels, StringSplitOptions.RemoveEmptyEntries);
 								if (ChannelNames.Length != MyGrillaHeader.NumberOfChannels)
 								{
 									MyGrillaHeader.NumberOfChannels = 0;
@@ -273,7 +272,7 @@ namespace HVProfilerProProcessing
 							}
 							else
 							{
-								string[] Response = input.Split(sep, MyGrillaHeader.NumberOfChannels, StringSplitOptions.RemoveEmptyEntries);
+								string[] Response = input.Split(blankSeparators, MyGrillaHeader.NumberOfChannels, StringSplitOptions.RemoveEmptyEntries);
 								if ((Response.Length == MyGrillaHeader.NumberOfChannels) && (NumData < MyGrillaHeader.NumSamples) && (double.TryParse(Response[0], out d)))
 								{
 									for (int i = 0; i < MyGrillaHeader.NumberOfChannels; i++)
