@@ -627,7 +627,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                                     v_log.WriteLine("save the spectral data into the GG: " + v_spectrumVV.iLength().ToString("0") + Environment.NewLine);
                             }
 
-                            int v_prog = (int)Math.Floor((double)(comp * 25) + ((double)(j * 25 / v_v[0].iLen())));
+                            int v_prog = comp * 25 + j * 25 / v_v[0].iLen();
                             progressBar_Process.Value = v_prog;
                             Application.DoEvents();
                         }

@@ -591,7 +591,7 @@ namespace HVProfilerProHVSRProcessing
                 {
                     lineLST.GtSymbItem(i, ref lineName, ref lineSymb);
                     hDB.LockSymb(lineSymb, 0, -1);
-                    nData += (int)hDB.iGetChannelLength(lineSymb, sampRateSymb);
+                    nData += hDB.iGetChannelLength(lineSymb, sampRateSymb);
                     hDB.GetChanVV(lineSymb, sampRateSymb, sampRateVV);
                     nIndex = sampRateVV.iGetInt(0);
                     if (nIndex > nSampRate)
@@ -667,7 +667,7 @@ namespace HVProfilerProHVSRProcessing
 
                 window = new double[numWindowSamps];
                 nPOTSpect = MathNet.Numerics.Fn.CeilingToPowerOf2(numWindowSamps); // Power of two ceiling value
-                nPOTStore = (int)(nPOTSpect / 2);
+                nPOTStore = nPOTSpect / 2;
                 deltaF = (double)nSampRate / nPOTSpect;
 
                 nPotStart = (int)Math.Ceiling(0.125 / deltaF) - 1;

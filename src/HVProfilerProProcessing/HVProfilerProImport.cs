@@ -103,7 +103,7 @@ namespace HVProfilerProProcessing
             base.InitializeForm();
             base.EndGrowFormDuringTranslation();
             CEDB currentEDB = CEDB.CurrentIfExists();
-            if ((object)currentEDB != null && !currentEDB.bIsNull())
+            if (currentEDB != null && !currentEDB.bIsNull())
             {
                 string sName = "";
                 currentEDB.IGetName(ref sName);
@@ -384,7 +384,7 @@ namespace HVProfilerProProcessing
                     if (bLock) hEDB.UnLock();
                     return -1;
                 }
-                if ((object)hVVStation == null)
+                if (hVVStation == null)
                 {
                     if (doLog) logtext.WriteLine("Create VV" + Environment.NewLine);
                     if (create_VV() == -1) return -1;
@@ -433,7 +433,7 @@ namespace HVProfilerProProcessing
                     hVVStation.SetReal(iRecord, StationNumber);
                     hVVDate.SetReal(iRecord, dDate);
                     hVVTime.SetReal(iRecord, dTime);
-                    hVVSampleRate.SetReal(iRecord, (double)MyGrillaFileHandler.GrillaFileHeader.SampleRate);
+                    hVVSampleRate.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.SampleRate);
                     hVVDeltaF.SetReal(iRecord, 0d);
                     if (iSlice == -1)
                     {
@@ -464,7 +464,7 @@ namespace HVProfilerProProcessing
                             }
                         }
                     }
-                    dtSlice = dtSlice.AddSeconds((double)iTimeSliceNum);
+                    dtSlice = dtSlice.AddSeconds(iTimeSliceNum);
                     WDUtils.GetYearDateFromDateTime(dtSlice, ref dDate, ref dTime);
                 }
                 int iFirstDummy = hVVStation.iFindDum(0, iExistingLength + nSliceLoop, 0, 0);
@@ -519,37 +519,37 @@ namespace HVProfilerProProcessing
             try
             {
                 hVVStation = CVV.CreateExt(5, 0);
-                if ((object)hVVStation == null) return -1;
+                if (hVVStation == null) return -1;
                 hVVX = CVV.CreateExt(5, 0);
                 hVVY = CVV.CreateExt(5, 0);
                 hVVZ = CVV.CreateExt(5, 0);
-                if ((object)hVVX == null || (object)hVVY == null || (object)hVVZ == null) return -1;
+                if (hVVX == null || hVVY == null || hVVZ == null) return -1;
                 hVVLatitude = CVV.CreateExt(5, 0);
                 hVVLongitude = CVV.CreateExt(5, 0);
-                if ((object)hVVLatitude == null || (object)hVVLongitude == null) return -1;
+                if (hVVLatitude == null || hVVLongitude == null) return -1;
                 hVVDate = CVV.CreateExt(5, 0);
                 hVVTime = CVV.CreateExt(5, 0);
                 hVVDuration = CVV.CreateExt(5, 0);
                 hVVTimeSlice = CVV.CreateExt(3, 0);
-                if ((object)hVVDate == null || (object)hVVTime == null || (object)hVVDuration == null || (object)hVVTimeSlice == null) return -1;
+                if (hVVDate == null || hVVTime == null || hVVDuration == null || hVVTimeSlice == null) return -1;
                 hVVSampleRate = CVV.CreateExt(3, 0);
                 hVVDeltaF = CVV.CreateExt(5, 0);
                 hVVUseSlice = CVV.CreateExt(3, 0);
-                if ((object)hVVSampleRate == null || (object)hVVDeltaF == null || (object)hVVUseSlice == null) return -1;
+                if (hVVSampleRate == null || hVVDeltaF == null || hVVUseSlice == null) return -1;
                 hVVSiteID = CVV.CreateExt(-32, 0);
                 hVVInstrument = CVV.CreateExt(-32, 0);
                 hVVFile = CVV.CreateExt(-32, 0);
-                if ((object)hVVSiteID == null || (object)hVVInstrument == null || (object)hVVFile == null) return -1;
+                if (hVVSiteID == null || hVVInstrument == null || hVVFile == null) return -1;
                 hVVHorizonFreq = CVV.CreateExt(5, 0);
                 hVVHorizonDepth = CVV.CreateExt(5, 0);
                 hVVHorizonVs = CVV.CreateExt(5, 0);
-                if ((object)hVVHorizonFreq == null || (object)hVVHorizonDepth == null || (object)hVVHorizonVs == null) return -1;
+                if (hVVHorizonFreq == null || hVVHorizonDepth == null || hVVHorizonVs == null) return -1;
                 hVVWindowWidth = CVV.CreateExt(3, 0);
                 hVVDoDetrend = CVV.CreateExt(3, 0);
                 hVVDataFilter = CVV.CreateExt(3, 0);
                 hVVSpectrumFilter = CVV.CreateExt(3, 0);
                 hVVSpectrumFilterWidth = CVV.CreateExt(3, 0);
-                if ((object)hVVWindowWidth == null || (object)hVVDoDetrend == null || (object)hVVDataFilter == null || (object)hVVSpectrumFilterWidth == null) return -1;
+                if (hVVWindowWidth == null || hVVDoDetrend == null || hVVDataFilter == null || hVVSpectrumFilterWidth == null) return -1;
                 hVADataCols = new CVA[MyGrillaFileHandler.GrillaFileHeader.NumberOfChannels];
                 for (int iCol = 0; iCol < hVADataCols.Length; iCol++)
                 {
@@ -711,7 +711,7 @@ namespace HVProfilerProProcessing
         {
             try
             {
-                if ((object)hVVStation == null) return;
+                if (hVVStation == null) return;
                 if (doLog) logtext.WriteLine("dispose_VV" + Environment.NewLine);
                 OasisAPI.OasisAPIutilities.DisposeVV(ref hVVStation);
                 OasisAPI.OasisAPIutilities.DisposeVV(ref hVVX);
@@ -845,7 +845,7 @@ namespace HVProfilerProProcessing
                     if (!(bCheckExisting && hMETA.iHasValue(iClass, iAttribSliceWidth) == 1) || hMETA.iHasValue(iClass, iAttribSampleRate) != 1)
                     {
                         hMETA.SetAttribInt(iClass, iAttribSliceWidth, iTimeSliceNum);
-                        hMETA.SetAttribReal(iClass, iAttribSampleRate, (double)MyGrillaFileHandler.GrillaFileHeader.SampleRate);
+                        hMETA.SetAttribReal(iClass, iAttribSampleRate, MyGrillaFileHandler.GrillaFileHeader.SampleRate);
                         hDB.SetMETA(hMETA);
                     }
                     else

@@ -39,7 +39,7 @@ namespace OasisAPI
             {
                 iChan = FindOrCreateChannel(hDB, sChanName, iType, iWidth, iFormat);
                 iWidth = hDB.iGetColVA(iChan);
-                if ((object)hVA == null) hVA = CVA.CreateExt(iType, 0, iWidth);
+                if (hVA == null) hVA = CVA.CreateExt(iType, 0, iWidth);
                 hDB.GetChanVA(lineSymb, iChan, hVA);
                 return iChan;
             }
@@ -63,13 +63,13 @@ namespace OasisAPI
 
         public static void DisposeVV(ref CVV hVV)
         {
-            if ((object)hVV != null) hVV.Dispose();
+            if (hVV != null) hVV.Dispose();
             hVV = null;
         }
 
         public static void DisposeVA(ref CVA hVA)
         {
-            if ((object)hVA != null) hVA.Dispose();
+            if (hVA != null) hVA.Dispose();
             hVA = null;
         }
 
