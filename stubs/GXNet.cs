@@ -37,8 +37,6 @@ namespace GeoEngine.Core.GXNet
     /// <summary>A vector of numbers (type 3 integer, 5 double) or of strings (negative type: that many characters).</summary>
     public class CVV : IDisposable
     {
-        public static class Type { public const int INT = Constant.GS_LONG; public const int DOUBLE = Constant.GS_DOUBLE; }
-
         internal readonly int type;
         internal List<double> num = new List<double>();
         internal List<string> str = new List<string>();

@@ -138,11 +138,11 @@ namespace HVProfilerPro.Tests
             int width = db.iGetColVA(chan);
             if (width > 1)
             {
-                CVA va = CVA.CreateExt(5, 0, width);
+                CVA va = CVA.CreateExt(Constant.GS_DOUBLE, 0, width);
                 db.GetChanVA(lineSymb, chan, va);
                 return Enumerable.Range(0, va.iLen()).Select(r => Enumerable.Range(0, width).Select(c => va.rGetReal(r, c)).ToArray()).ToArray();
             }
-            CVV vv = CVV.CreateExt(5, 0);
+            CVV vv = CVV.CreateExt(Constant.GS_DOUBLE, 0);
             db.GetChanVV(lineSymb, chan, vv);
             return Enumerable.Range(0, vv.iLength()).Select(r => new[] { vv.rGetReal(r) }).ToArray();
         }

@@ -308,23 +308,23 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                 labelProcessingStage.Text = "Declare VV";
 
-                CVV v_stationVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_maskVV = CVV.CreateExt(CVV.Type.INT, 0);
+                CVV v_stationVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_maskVV = CVV.CreateExt(Constant.GS_LONG, 0);
                 CVV v_dataMaskVV = CVV.CreateExt(-32, 0);
-                CVV v_dateVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_timeVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_durationVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_timeSliceVV = CVV.CreateExt(CVV.Type.INT, 0);
-                CVV v_sampleRateVV = CVV.CreateExt(CVV.Type.INT, 0);
-                CVV v_deltaFVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_horizonFreqVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
+                CVV v_dateVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_timeVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_durationVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_timeSliceVV = CVV.CreateExt(Constant.GS_LONG, 0);
+                CVV v_sampleRateVV = CVV.CreateExt(Constant.GS_LONG, 0);
+                CVV v_deltaFVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_horizonFreqVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
 
                 CVA[] v_v = new CVA[4];
                 int[] v_p = new int[4] { 0, 0, 0, 0 };
                 int[] v_channelSymbols = new int[] { -1, -1, -1, -1 };
 
-                CVV v_spectrumVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
-                CVV v_hvRatioVV = CVV.CreateExt(CVV.Type.DOUBLE, 0);
+                CVV v_spectrumVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_hvRatioVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
 
                 if (v_generateLog)
                 {
@@ -341,7 +341,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 labelProcessingStage.Text = "Get list of channel names";
 
                 CLST v_LSTsymb = CLST.Create(64);
-                v_db.SymbLST(v_LSTsymb, 2);
+                v_db.SymbLST(v_LSTsymb, Constant.DB_SYMB_CHAN);
                 int v_LSTsymbSize = v_LSTsymb.iSize();
                 if (v_generateLog)
                     v_log.WriteLine("Number of channel names: " + v_LSTsymbSize.ToString("0") + Environment.NewLine);
@@ -410,7 +410,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 int v_sampleRate = 0;
 
                 // Find the channel "SampleRate" and lock it
-                int v_sampleRateChanSymb = OasisAPIutilities.FindAndLockChannel(v_db, "SampleRate", CVV.Type.INT, ref v_totalSpectralData, -1);
+                int v_sampleRateChanSymb = OasisAPIutilities.FindAndLockChannel(v_db, "SampleRate", Constant.GS_LONG, ref v_totalSpectralData, -1);
                 for (int l = 0; l < v_numLines; l++)
                 {
                     v_lstLines.GtSymbItem(l, ref v_lineName, ref v_lineSymb);
@@ -458,16 +458,16 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                     labelProcessingStage.Text = "Get the data for line: " + l.ToString("0") + " " + v_lineName;
 
-                    int v_stationSymb = OasisAPIutilities.ReadChannelVV(v_db, "Station", CVV.Type.DOUBLE, v_lineSymb, v_stationVV, -1);
-                    int v_maskSymb = OasisAPIutilities.ReadChannelVV(v_db, "Mask", CVV.Type.INT, v_lineSymb, v_maskVV, -1);
+                    int v_stationSymb = OasisAPIutilities.ReadChannelVV(v_db, "Station", Constant.GS_DOUBLE, v_lineSymb, v_stationVV, -1);
+                    int v_maskSymb = OasisAPIutilities.ReadChannelVV(v_db, "Mask", Constant.GS_LONG, v_lineSymb, v_maskVV, -1);
                     int v_dataMaskSymb = OasisAPIutilities.ReadChannelVV(v_db, "Mask", -32, v_lineSymb, v_dataMaskVV, -1);
-                    int v_dateSymb = OasisAPIutilities.ReadChannelVV(v_db, "Date", CVV.Type.DOUBLE, v_lineSymb, v_dateVV, 3);
-                    int v_timeSymb = OasisAPIutilities.ReadChannelVV(v_db, "Time", CVV.Type.DOUBLE, v_lineSymb, v_timeVV, 2);
-                    int v_durationSymb = OasisAPIutilities.ReadChannelVV(v_db, "Duration", CVV.Type.INT, v_lineSymb, v_durationVV, -1);
-                    int v_timeSliceSymb = OasisAPIutilities.ReadChannelVV(v_db, "TimeSlice", CVV.Type.INT, v_lineSymb, v_timeSliceVV, -1);
-                    int v_sampleRateSymb = OasisAPIutilities.ReadChannelVV(v_db, "SampleRate", CVV.Type.INT, v_lineSymb, v_sampleRateVV, -1);
-                    int v_deltaFSymb = OasisAPIutilities.ReadChannelVV(v_db, "DeltaF", CVV.Type.DOUBLE, v_lineSymb, v_deltaFVV, -1);
-                    int v_horizonFreqSymb = OasisAPIutilities.ReadChannelVV(v_db, "HorizonFreq", CVV.Type.DOUBLE, v_lineSymb, v_horizonFreqVV, -1);
+                    int v_dateSymb = OasisAPIutilities.ReadChannelVV(v_db, "Date", Constant.GS_DOUBLE, v_lineSymb, v_dateVV, 3);
+                    int v_timeSymb = OasisAPIutilities.ReadChannelVV(v_db, "Time", Constant.GS_DOUBLE, v_lineSymb, v_timeVV, 2);
+                    int v_durationSymb = OasisAPIutilities.ReadChannelVV(v_db, "Duration", Constant.GS_LONG, v_lineSymb, v_durationVV, -1);
+                    int v_timeSliceSymb = OasisAPIutilities.ReadChannelVV(v_db, "TimeSlice", Constant.GS_LONG, v_lineSymb, v_timeSliceVV, -1);
+                    int v_sampleRateSymb = OasisAPIutilities.ReadChannelVV(v_db, "SampleRate", Constant.GS_LONG, v_lineSymb, v_sampleRateVV, -1);
+                    int v_deltaFSymb = OasisAPIutilities.ReadChannelVV(v_db, "DeltaF", Constant.GS_DOUBLE, v_lineSymb, v_deltaFVV, -1);
+                    int v_horizonFreqSymb = OasisAPIutilities.ReadChannelVV(v_db, "HorizonFreq", Constant.GS_DOUBLE, v_lineSymb, v_horizonFreqVV, -1);
 
                     int[] v_vvSymb = new int[] { -1, -1, -1, -1 };
                     string[] v_chanName = new string[] { "vXSpect", "vYSpect", "vZSpect", "HVSpect" };
@@ -475,7 +475,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                     // Load the spectral data
                     for (int j = 0; j < 4; j++)
                     {
-                        v_vvSymb[j] = OasisAPIutilities.ReadChannelVA(v_db, v_chanName[j], CVV.Type.DOUBLE, v_lineSymb, ref v_v[j], ref v_len, -1);
+                        v_vvSymb[j] = OasisAPIutilities.ReadChannelVA(v_db, v_chanName[j], Constant.GS_DOUBLE, v_lineSymb, ref v_v[j], ref v_len, -1);
                     }
                     if (v_generateLog)
                         v_log.WriteLine("Load the spectral data: " + v_len.ToString("0") + Environment.NewLine);
@@ -600,7 +600,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                                     v_log.WriteLine("Read the spectral data into the VV: " + v_len.ToString("0") + Environment.NewLine);
                                 v_v[comp].GetVV(j, 0, v_spectrumVV);
 
-                                v_hvRatioVV.FillReal(-1e32);
+                                v_hvRatioVV.FillReal(Constant.rDUMMY);
 
                                 for (int i = 0; i < v_freqNum; i++)
                                 {

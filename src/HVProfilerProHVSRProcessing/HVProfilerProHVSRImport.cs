@@ -47,7 +47,7 @@ namespace HVProfilerProHVSRProcessing
         private bool bLock = false;
         private CLST lineLST = null;
         private string lineName;
-        private int lineSymb = -2147483647;    // dummy integer
+        private int lineSymb = Constant.iDUMMY;
         private CDB hDB;
         private CVV hVVStation = null;
         private CVV hVVDate = null;
@@ -590,7 +590,7 @@ namespace HVProfilerProHVSRProcessing
                 for (int i = 0; i < nLines; i++)
                 {
                     lineLST.GtSymbItem(i, ref lineName, ref lineSymb);
-                    hDB.LockSymb(lineSymb, 0, -1);
+                    hDB.LockSymb(lineSymb, ESYMBTABLELOCK.DB_LOCK_READONLY, -1);
                     nData += hDB.iGetChannelLength(lineSymb, sampRateSymb);
                     hDB.GetChanVV(lineSymb, sampRateSymb, sampRateVV);
                     nIndex = sampRateVV.iGetInt(0);
@@ -1004,7 +1004,7 @@ namespace HVProfilerProHVSRProcessing
                                         }
                                         else
                                         {
-                                            tTotalSpect[iChan, j] = -1e32; //Dummy
+                                            tTotalSpect[iChan, j] = Constant.rDUMMY;
                                         }
                                         hVAvXYZSpect[iChan].SetReal(iPos, j, tTotalSpect[iChan, j]);
                                     }
@@ -1019,7 +1019,7 @@ namespace HVProfilerProHVSRProcessing
                                     }
                                     else
                                     {
-                                        tTotalSpect[3, j] = -1e32; //Dummy
+                                        tTotalSpect[3, j] = Constant.rDUMMY;
                                     }
                                     hVAvXYZSpect[3].SetReal(iPos, j, tTotalSpect[3, j]);
 

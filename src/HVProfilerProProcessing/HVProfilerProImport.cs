@@ -20,7 +20,7 @@ namespace HVProfilerProProcessing
         private CMETA hMETA = null;
         private CLST lineLST = null;
         private int indLine = -1;
-        private int lineSymb = -2147483647;
+        private int lineSymb = Constant.iDUMMY;
         private CVV hVVStation = null;
         private CVV hVVX = null;
         private CVV hVVY = null;
@@ -321,9 +321,9 @@ namespace HVProfilerProProcessing
                     return -1;
                 }
                 if (!sLineNumber.StartsWith("L") && !sLineNumber.StartsWith("T")) sLineNumber = "L" + sLineNumber;
-                StationNumber = -1e+32;
-                if (!double.TryParse(textBox_StationNumber.Text.Trim(), out StationNumber)) StationNumber = -1e+32;
-                if (StationNumber == -1e+32)
+                StationNumber = Constant.rDUMMY;
+                if (!double.TryParse(textBox_StationNumber.Text.Trim(), out StationNumber)) StationNumber = Constant.rDUMMY;
+                if (StationNumber == Constant.rDUMMY)
                 {
                     Cursor.Current = Cursors.Default;
                     MessageBox.Show("The station number is not valid", "File error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -346,11 +346,11 @@ namespace HVProfilerProProcessing
                 lineLST = CLST.Create(84);
                 hDB.SelectedLineLST(lineLST);
                 indLine = lineLST.iFindItem(0, sLineNumber);
-                lineSymb = -2147483647;
+                lineSymb = Constant.iDUMMY;
                 if (indLine == -1)
                 {
                     if (doLog) logtext.WriteLine("Create line in database" + Environment.NewLine);
-                    indLine = hDB.CreateSymb(sLineNumber, 1, 0, 100);
+                    indLine = hDB.CreateSymb(sLineNumber, Constant.DB_SYMB_LINE, 0, 100);
                     hDB.Commit();
                     if (indLine == -1)
                     {
@@ -375,7 +375,7 @@ namespace HVProfilerProProcessing
                     }
                 }
                 lineSymb = lineLST.iGetInt(1, indLine);
-                if (lineSymb == -2147483647)
+                if (lineSymb == Constant.iDUMMY)
                 {
                     if (doLog) logtext.WriteLine("Creation of line symbol for " + sLineNumber + " failed" + Environment.NewLine);
                     if (doLog) { logtext.Close(); doLog = false; }
@@ -448,7 +448,7 @@ namespace HVProfilerProProcessing
                     hVVTimeSlice.SetInt(iRecord, iSlice + 1);
                     if (MyGrillaFileHandler.GrillaFileHeader.Latitude > -999d) hVVLatitude.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.Latitude);
                     if (MyGrillaFileHandler.GrillaFileHeader.Longitude > -999d) hVVLongitude.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.Longitude);
-                    if (MyGrillaFileHandler.GrillaFileHeader.Altitude > -1e+32) hVVZ.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.Altitude);
+                    if (MyGrillaFileHandler.GrillaFileHeader.Altitude > Constant.rDUMMY) hVVZ.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.Altitude);
                     hVVUseSlice.SetInt(iRecord, 1);
                     hVVSiteID.SetString(iRecord, sSiteID);
                     hVVInstrument.SetString(iRecord, sInstrument);
@@ -518,37 +518,37 @@ namespace HVProfilerProProcessing
         {
             try
             {
-                hVVStation = CVV.CreateExt(5, 0);
+                hVVStation = CVV.CreateExt(Constant.GS_DOUBLE, 0);
                 if (hVVStation == null) return -1;
-                hVVX = CVV.CreateExt(5, 0);
-                hVVY = CVV.CreateExt(5, 0);
-                hVVZ = CVV.CreateExt(5, 0);
+                hVVX = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVY = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVZ = CVV.CreateExt(Constant.GS_DOUBLE, 0);
                 if (hVVX == null || hVVY == null || hVVZ == null) return -1;
-                hVVLatitude = CVV.CreateExt(5, 0);
-                hVVLongitude = CVV.CreateExt(5, 0);
+                hVVLatitude = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVLongitude = CVV.CreateExt(Constant.GS_DOUBLE, 0);
                 if (hVVLatitude == null || hVVLongitude == null) return -1;
-                hVVDate = CVV.CreateExt(5, 0);
-                hVVTime = CVV.CreateExt(5, 0);
-                hVVDuration = CVV.CreateExt(5, 0);
-                hVVTimeSlice = CVV.CreateExt(3, 0);
+                hVVDate = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVTime = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVDuration = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVTimeSlice = CVV.CreateExt(Constant.GS_LONG, 0);
                 if (hVVDate == null || hVVTime == null || hVVDuration == null || hVVTimeSlice == null) return -1;
-                hVVSampleRate = CVV.CreateExt(3, 0);
-                hVVDeltaF = CVV.CreateExt(5, 0);
-                hVVUseSlice = CVV.CreateExt(3, 0);
+                hVVSampleRate = CVV.CreateExt(Constant.GS_LONG, 0);
+                hVVDeltaF = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVUseSlice = CVV.CreateExt(Constant.GS_LONG, 0);
                 if (hVVSampleRate == null || hVVDeltaF == null || hVVUseSlice == null) return -1;
                 hVVSiteID = CVV.CreateExt(-32, 0);
                 hVVInstrument = CVV.CreateExt(-32, 0);
                 hVVFile = CVV.CreateExt(-32, 0);
                 if (hVVSiteID == null || hVVInstrument == null || hVVFile == null) return -1;
-                hVVHorizonFreq = CVV.CreateExt(5, 0);
-                hVVHorizonDepth = CVV.CreateExt(5, 0);
-                hVVHorizonVs = CVV.CreateExt(5, 0);
+                hVVHorizonFreq = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVHorizonDepth = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                hVVHorizonVs = CVV.CreateExt(Constant.GS_DOUBLE, 0);
                 if (hVVHorizonFreq == null || hVVHorizonDepth == null || hVVHorizonVs == null) return -1;
-                hVVWindowWidth = CVV.CreateExt(3, 0);
-                hVVDoDetrend = CVV.CreateExt(3, 0);
-                hVVDataFilter = CVV.CreateExt(3, 0);
-                hVVSpectrumFilter = CVV.CreateExt(3, 0);
-                hVVSpectrumFilterWidth = CVV.CreateExt(3, 0);
+                hVVWindowWidth = CVV.CreateExt(Constant.GS_LONG, 0);
+                hVVDoDetrend = CVV.CreateExt(Constant.GS_LONG, 0);
+                hVVDataFilter = CVV.CreateExt(Constant.GS_LONG, 0);
+                hVVSpectrumFilter = CVV.CreateExt(Constant.GS_LONG, 0);
+                hVVSpectrumFilterWidth = CVV.CreateExt(Constant.GS_LONG, 0);
                 if (hVVWindowWidth == null || hVVDoDetrend == null || hVVDataFilter == null || hVVSpectrumFilterWidth == null) return -1;
                 hVADataCols = new CVA[MyGrillaFileHandler.GrillaFileHeader.NumberOfChannels];
                 for (int iCol = 0; iCol < hVADataCols.Length; iCol++)
@@ -571,44 +571,44 @@ namespace HVProfilerProProcessing
             try
             {
                 if (doLog) logtext.WriteLine("Create handles for the database channels" + Environment.NewLine);
-                iChanStation = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Station", 5, lineSymb, hVVStation, -1);
+                iChanStation = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Station", Constant.GS_DOUBLE, lineSymb, hVVStation, -1);
                 if (iChanStation == -1) return -1;
-                iChanX = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "X", 5, lineSymb, hVVX, -1);
-                iChanY = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Y", 5, lineSymb, hVVY, -1);
-                iChanZ = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Z", 5, lineSymb, hVVZ, -1);
+                iChanX = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "X", Constant.GS_DOUBLE, lineSymb, hVVX, -1);
+                iChanY = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Y", Constant.GS_DOUBLE, lineSymb, hVVY, -1);
+                iChanZ = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Z", Constant.GS_DOUBLE, lineSymb, hVVZ, -1);
                 if (iChanX == -1 || iChanY == -1 || iChanZ == -1) return -1;
-                iChanLatitude = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Latitude", 5, lineSymb, hVVLatitude, -1);
-                iChanLongitude = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Longitude", 5, lineSymb, hVVLongitude, -1);
+                iChanLatitude = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Latitude", Constant.GS_DOUBLE, lineSymb, hVVLatitude, -1);
+                iChanLongitude = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Longitude", Constant.GS_DOUBLE, lineSymb, hVVLongitude, -1);
                 if (iChanLatitude == -1 || iChanLongitude == -1) return -1;
-                iChanDate = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Date", 5, lineSymb, hVVDate, 3);
-                iChanTime = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Time", 5, lineSymb, hVVTime, 2);
-                iChanDuration = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Duration", 3, lineSymb, hVVDuration, -1);
-                iChanTimeSlice = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "TimeSlice", 3, lineSymb, hVVTimeSlice, -1);
+                iChanDate = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Date", Constant.GS_DOUBLE, lineSymb, hVVDate, 3);
+                iChanTime = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Time", Constant.GS_DOUBLE, lineSymb, hVVTime, 2);
+                iChanDuration = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Duration", Constant.GS_LONG, lineSymb, hVVDuration, -1);
+                iChanTimeSlice = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "TimeSlice", Constant.GS_LONG, lineSymb, hVVTimeSlice, -1);
                 if (iChanDate == -1 || iChanTime == -1 || iChanDuration == -1 || iChanTimeSlice == -1) return -1;
-                iChanSampleRate = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SampleRate", 3, lineSymb, hVVSampleRate, -1);
-                iChanDeltaF = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DeltaF", 5, lineSymb, hVVDeltaF, -1);
-                iChanUseSlice = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "UseSlice", 3, lineSymb, hVVUseSlice, -1);
+                iChanSampleRate = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SampleRate", Constant.GS_LONG, lineSymb, hVVSampleRate, -1);
+                iChanDeltaF = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DeltaF", Constant.GS_DOUBLE, lineSymb, hVVDeltaF, -1);
+                iChanUseSlice = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "UseSlice", Constant.GS_LONG, lineSymb, hVVUseSlice, -1);
                 if (iChanSampleRate == -1 || iChanDeltaF == -1 || iChanUseSlice == -1) return -1;
                 iChanSiteID = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SiteID", -32, lineSymb, hVVSiteID, -1);
                 iChanInstrument = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "Instrument", -32, lineSymb, hVVInstrument, -1);
                 iChanFile = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "File", -32, lineSymb, hVVFile, -1);
                 if (iChanSiteID == -1 || iChanInstrument == -1 || iChanFile == -1) return -1;
-                iChanHorizonFreq = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonFreq", 5, lineSymb, hVVHorizonFreq, -1);
-                iChanHorizonDepth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonDepth", 5, lineSymb, hVVHorizonDepth, -1);
-                iChanHorizonVs = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonVs", 5, lineSymb, hVVHorizonVs, -1);
+                iChanHorizonFreq = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonFreq", Constant.GS_DOUBLE, lineSymb, hVVHorizonFreq, -1);
+                iChanHorizonDepth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonDepth", Constant.GS_DOUBLE, lineSymb, hVVHorizonDepth, -1);
+                iChanHorizonVs = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "HorizonVs", Constant.GS_DOUBLE, lineSymb, hVVHorizonVs, -1);
                 if (iChanHorizonFreq == -1 || iChanHorizonDepth == -1 || iChanHorizonVs == -1) return -1;
-                iChanWindowWidth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "WindowWidth", 3, lineSymb, hVVWindowWidth, -1);
-                iChanDoDetrend = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DoDetrend", 3, lineSymb, hVVDoDetrend, -1);
+                iChanWindowWidth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "WindowWidth", Constant.GS_LONG, lineSymb, hVVWindowWidth, -1);
+                iChanDoDetrend = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DoDetrend", Constant.GS_LONG, lineSymb, hVVDoDetrend, -1);
                 if (iChanWindowWidth == -1 || iChanDoDetrend == -1) return -1;
-                iChanDataFilter = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DataFilter", 3, lineSymb, hVVDataFilter, -1);
-                iChanSpectrumFilter = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SpectrumFilter", 3, lineSymb, hVVSpectrumFilter, -1);
-                iChanSpectrumFilterWidth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SpectrumFilterWidth", 3, lineSymb, hVVSpectrumFilterWidth, -1);
+                iChanDataFilter = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "DataFilter", Constant.GS_LONG, lineSymb, hVVDataFilter, -1);
+                iChanSpectrumFilter = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SpectrumFilter", Constant.GS_LONG, lineSymb, hVVSpectrumFilter, -1);
+                iChanSpectrumFilterWidth = OasisAPI.OasisAPIutilities.ReadChannelVV(hDB, "SpectrumFilterWidth", Constant.GS_LONG, lineSymb, hVVSpectrumFilterWidth, -1);
                 if (iChanDataFilter == -1 || iChanSpectrumFilter == -1 || iChanSpectrumFilterWidth == -1) return -1;
                 iChanDataCols = new int[hVADataCols.Length];
                 for (int iCol = 0; iCol < hVADataCols.Length; iCol++)
                 {
                     if (doLog) logtext.WriteLine("Create handle for the VA channel " + (iCol + 1).ToString("0") + ": " + MyGrillaFileHandler.ChannelNames[iCol] + " " + iTimeSliceLength.ToString("0") + Environment.NewLine);
-                    iChanDataCols[iCol] = OasisAPI.OasisAPIutilities.ReadChannelVA(hDB, MyGrillaFileHandler.ChannelNames[iCol], 5, lineSymb, ref hVADataCols[iCol], ref iTimeSliceLength, -1);
+                    iChanDataCols[iCol] = OasisAPI.OasisAPIutilities.ReadChannelVA(hDB, MyGrillaFileHandler.ChannelNames[iCol], Constant.GS_DOUBLE, lineSymb, ref hVADataCols[iCol], ref iTimeSliceLength, -1);
                     if (iChanDataCols[iCol] == -1) return -1;
                 }
                 if (doLog) logtext.WriteLine("All handles created for the database channels" + Environment.NewLine);
@@ -883,19 +883,19 @@ namespace HVProfilerProProcessing
                             int iChanType = 0;
                             int iMinDuration = 0;
                             int iMaxDuration = 0;
-                            int iChanSR = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "SampleRate", 3, ref iChanType, -1);
-                            int iChanDur = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "Duration", 3, ref iChanType, -1);
-                            int iChanSlice = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "TimeSlice", 3, ref iChanType, -1);
-                            CVV hVVCheckSampleRate = CVV.CreateExt(3, 0);
-                            CVV hVVCheckDuration = CVV.CreateExt(3, 0);
-                            CVV hVVCheckTimeSlice = CVV.CreateExt(3, 0);
+                            int iChanSR = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "SampleRate", Constant.GS_LONG, ref iChanType, -1);
+                            int iChanDur = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "Duration", Constant.GS_LONG, ref iChanType, -1);
+                            int iChanSlice = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "TimeSlice", Constant.GS_LONG, ref iChanType, -1);
+                            CVV hVVCheckSampleRate = CVV.CreateExt(Constant.GS_LONG, 0);
+                            CVV hVVCheckDuration = CVV.CreateExt(Constant.GS_LONG, 0);
+                            CVV hVVCheckTimeSlice = CVV.CreateExt(Constant.GS_LONG, 0);
                             for (int iLine = 0; iLine < nLines; iLine++)
                             {
                                 lineLST.GtSymbItem(iLine, ref sLineName, ref lineSymb);
-                                hDB.LockSymb(lineSymb, 0, -1);
+                                hDB.LockSymb(lineSymb, ESYMBTABLELOCK.DB_LOCK_READONLY, -1);
                                 hDB.GetChanVV(lineSymb, iChanSR, hVVCheckSampleRate);
                                 hVVCheckSampleRate.RangeDouble(ref dMin, ref dMax);
-                                if (dMin != -1e+32)
+                                if (dMin != Constant.rDUMMY)
                                 {
                                     if (Math.Abs(dMin - MyGrillaFileHandler.GrillaFileHeader.SampleRate) > 0.1)
                                     {
@@ -907,7 +907,7 @@ namespace HVProfilerProProcessing
                                 }
                                 if (Math.Abs(dMax - MyGrillaFileHandler.GrillaFileHeader.SampleRate) > 0.1)
                                 {
-                                    if (dMax != -1e+32)
+                                    if (dMax != Constant.rDUMMY)
                                     {
                                         MessageBox.Show("The time sample rate for the data file import is not the same as that defined in the selected database", "Inconsistent Data", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                         bCheckExisting = false;
