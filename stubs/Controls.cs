@@ -9,7 +9,7 @@ using Geosoft.GX.Controls.Helpers;
 namespace Geosoft.GX.Controls.Helpers
 {
     /// <summary>File type filters; the default value means all files.</summary>
-    public enum FileFilters { AllFiles = 0, GeosoftDatabaseOasis, Database, DB }
+    public enum FileFilters { AllFiles = 0, GeosoftDatabaseOasis }
 
     public enum GrowParentAnchorFamilyBehaviour { ChangeRelativeToParent }
 }

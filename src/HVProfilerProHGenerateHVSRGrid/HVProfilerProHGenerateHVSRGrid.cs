@@ -846,7 +846,7 @@ namespace HVProfilerProHGenerateHVSRGrid
             this.fileHVProfilerProDatabase.FileMustExist = Geosoft.GX.Controls.FileMustExistEnum.None;
             this.fileHVProfilerProDatabase.FileOpenSave = Geosoft.GX.Controls.FileOpenSaveEnum.Open;
             this.fileHVProfilerProDatabase.Filters = new Geosoft.GX.Controls.Helpers.FileFilters[] {
-        Geosoft.GX.Controls.Helpers.FileFilters.DB};
+        Geosoft.GX.Controls.Helpers.FileFilters.GeosoftDatabaseOasis};
             this.fileHVProfilerProDatabase.INIComponent = null;
             this.fileHVProfilerProDatabase.Name = "fileHVProfilerProDatabase";
             this.fileHVProfilerProDatabase.RealMaximumSize = new System.Drawing.Size(1167, 21);

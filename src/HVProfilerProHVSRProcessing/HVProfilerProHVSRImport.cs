@@ -1252,7 +1252,7 @@ namespace HVProfilerProHVSRProcessing
             this.fileHVProfilerProDatabase.FileMustExist = default(FileMustExistEnum);
             this.fileHVProfilerProDatabase.FileOpenSave = FileOpenSaveEnum.Open;
             this.fileHVProfilerProDatabase.Filters = new FileFilters[] {
-                FileFilters.Database};
+                FileFilters.GeosoftDatabaseOasis};
             this.fileHVProfilerProDatabase.INIComponent = null;
             this.fileHVProfilerProDatabase.Name = "fileHVProfilerProDatabase";
             this.fileHVProfilerProDatabase.RealMaximumSize = new Size(1167, 21);
