@@ -77,8 +77,8 @@ namespace HVProfilerProProcessing
         private bool dontRunHandler = false;
         private bool doLog = false;
         private StreamWriter logtext = null;
-        private int iTimeSliceNum = 0;
-        private int iTimeSliceLength = 0;
+        private int iTimeSliceWidth = 0;
+        private int iTimeSliceSamples = 0;
         private int nSliceLoop = 0;
         private string sLineNumber = "";
         private double StationNumber = 0d;
@@ -334,13 +334,13 @@ namespace HVProfilerProProcessing
                     logtext.WriteLine("Line Number: " + sLineNumber);
                     logtext.WriteLine("Station Number: " + StationNumber.ToString("0.0") + Environment.NewLine);
                 }
-                iTimeSliceLength = MyGrillaFileHandler.GrillaFileHeader.SampleRate * iTimeSliceNum;
-                nSliceLoop = MyGrillaFileHandler.GrillaFileHeader.NumSamples / iTimeSliceLength;
+                iTimeSliceSamples = MyGrillaFileHandler.GrillaFileHeader.SampleRate * iTimeSliceWidth;
+                nSliceLoop = MyGrillaFileHandler.GrillaFileHeader.NumSamples / iTimeSliceSamples;
                 nDup = 0;
                 if (doLog)
                 {
-                    logtext.WriteLine("Width of time slice: " + iTimeSliceNum.ToString("0"));
-                    logtext.WriteLine("Number of data per time slice: " + iTimeSliceLength.ToString("0"));
+                    logtext.WriteLine("Width of time slice: " + iTimeSliceWidth.ToString("0"));
+                    logtext.WriteLine("Number of data per time slice: " + iTimeSliceSamples.ToString("0"));
                     logtext.WriteLine("Number of slices to store: " + nSliceLoop.ToString() + Environment.NewLine);
                 }
                 lineLST = CLST.Create(84);
@@ -443,7 +443,7 @@ namespace HVProfilerProProcessing
                     else
                     {
                         if (doLog) logtext.WriteLine("Create record for slice " + (iSlice + 1).ToString("0") + Environment.NewLine);
-                        hVVDuration.SetInt(iRecord, iTimeSliceNum);
+                        hVVDuration.SetInt(iRecord, iTimeSliceWidth);
                     }
                     hVVTimeSlice.SetInt(iRecord, iSlice + 1);
                     if (MyGrillaFileHandler.GrillaFileHeader.Latitude > -999d) hVVLatitude.SetReal(iRecord, MyGrillaFileHandler.GrillaFileHeader.Latitude);
@@ -456,15 +456,15 @@ namespace HVProfilerProProcessing
                     if (iSlice > -1)
                     {
                         if (doLog) logtext.WriteLine("Save the array data for slice " + (iSlice + 1).ToString("0") + Environment.NewLine);
-                        for (int iSample = 0; iSample < iTimeSliceLength; iSample++)
+                        for (int iSample = 0; iSample < iTimeSliceSamples; iSample++)
                         {
                             for (int iCol = 0; iCol < hVADataCols.Length; iCol++)
                             {
-                                hVADataCols[iCol].SetReal(iRecord, iSample, MyGrillaFileHandler.GrillaDataArray[iSlice * iTimeSliceLength + iSample, iCol]);
+                                hVADataCols[iCol].SetReal(iRecord, iSample, MyGrillaFileHandler.GrillaDataArray[iSlice * iTimeSliceSamples + iSample, iCol]);
                             }
                         }
                     }
-                    dtSlice = dtSlice.AddSeconds(iTimeSliceNum);
+                    dtSlice = dtSlice.AddSeconds(iTimeSliceWidth);
                     WDUtils.GetYearDateFromDateTime(dtSlice, ref dDate, ref dTime);
                 }
                 int iFirstDummy = hVVStation.iFindDum(0, iExistingLength + nSliceLoop, 0, 0);
@@ -607,8 +607,8 @@ namespace HVProfilerProProcessing
                 iChanDataCols = new int[hVADataCols.Length];
                 for (int iCol = 0; iCol < hVADataCols.Length; iCol++)
                 {
-                    if (doLog) logtext.WriteLine("Create handle for the VA channel " + (iCol + 1).ToString("0") + ": " + MyGrillaFileHandler.ChannelNames[iCol] + " " + iTimeSliceLength.ToString("0") + Environment.NewLine);
-                    iChanDataCols[iCol] = OasisAPI.OasisAPIutilities.ReadChannelVA(hDB, MyGrillaFileHandler.ChannelNames[iCol], Constant.GS_DOUBLE, lineSymb, ref hVADataCols[iCol], ref iTimeSliceLength, -1);
+                    if (doLog) logtext.WriteLine("Create handle for the VA channel " + (iCol + 1).ToString("0") + ": " + MyGrillaFileHandler.ChannelNames[iCol] + " " + iTimeSliceSamples.ToString("0") + Environment.NewLine);
+                    iChanDataCols[iCol] = OasisAPI.OasisAPIutilities.ReadChannelVA(hDB, MyGrillaFileHandler.ChannelNames[iCol], Constant.GS_DOUBLE, lineSymb, ref hVADataCols[iCol], ref iTimeSliceSamples, -1);
                     if (iChanDataCols[iCol] == -1) return -1;
                 }
                 if (doLog) logtext.WriteLine("All handles created for the database channels" + Environment.NewLine);
@@ -786,7 +786,7 @@ namespace HVProfilerProProcessing
                 labelProcessingStage.Text = "Unload form parameters";
                 doLog = checkBoxGenerateLog.Checked;
                 sDatabase = fileHVProfilerProDatabase.CurrentValue().Trim();
-                iTimeSliceNum = Convert.ToInt32(comboBox_SliceLength.Text);
+                iTimeSliceWidth = Convert.ToInt32(comboBox_SliceLength.Text);
                 bLock = false;
                 bool bCheckExisting = false;
                 labelProcessingStage.Text = "Select database file";
@@ -844,7 +844,7 @@ namespace HVProfilerProProcessing
                     int iAttribSampleRate = hMETA.CreateAttrib("ATTRIB:/Geosoft/Data/SampleRate", -101, -211);
                     if (!(bCheckExisting && hMETA.iHasValue(iClass, iAttribSliceWidth) == 1) || hMETA.iHasValue(iClass, iAttribSampleRate) != 1)
                     {
-                        hMETA.SetAttribInt(iClass, iAttribSliceWidth, iTimeSliceNum);
+                        hMETA.SetAttribInt(iClass, iAttribSliceWidth, iTimeSliceWidth);
                         hMETA.SetAttribReal(iClass, iAttribSampleRate, MyGrillaFileHandler.GrillaFileHeader.SampleRate);
                         hDB.SetMETA(hMETA);
                     }
@@ -852,7 +852,7 @@ namespace HVProfilerProProcessing
                     {
                         int iStoredSliceWidth = 0;
                         hMETA.GetAttribInt(iClass, iAttribSliceWidth, ref iStoredSliceWidth);
-                        if (iTimeSliceNum != iStoredSliceWidth)
+                        if (iTimeSliceWidth != iStoredSliceWidth)
                         {
                             MessageBox.Show("The time slice width for the Grilla data file is not the same as that defined in the selected database", "Inconsistent Data", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             import_cleanup(sDatabase);
@@ -935,14 +935,14 @@ namespace HVProfilerProProcessing
                                 }
                                 if (iMinDuration <= iMaxDuration)
                                 {
-                                    if (iMinDuration != iTimeSliceNum)
+                                    if (iMinDuration != iTimeSliceWidth)
                                     {
                                         MessageBox.Show("The time slice width selected for the data file import is not the same as that defined in the selected database", "Inconsistent Data", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                         bCheckExisting = false;
                                         hDB.UnLockSymb(lineSymb);
                                         break;
                                     }
-                                    if (iMaxDuration != iTimeSliceNum)
+                                    if (iMaxDuration != iTimeSliceWidth)
                                     {
                                         MessageBox.Show("The time slice width selected for the data file import is not the same as that defined in the selected database", "Inconsistent Data", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                         bCheckExisting = false;
