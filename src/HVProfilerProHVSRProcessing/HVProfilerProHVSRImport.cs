@@ -144,9 +144,9 @@ namespace HVProfilerProHVSRProcessing
             EndGrowFormDuringTranslation();
 
             // Setup the form UI before ini is called
-            CEDB hEDB = CEDB.Current();             //loaded in GDB
+            CEDB currentEDB = CEDB.Current();             //loaded in GDB
             string sFile = "";
-            hEDB.IGetName(ref sFile);
+            currentEDB.IGetName(ref sFile);
             if (sFile != "")
             {
                 fileHVProfilerProDatabase.SetCurrentValue(sFile);
@@ -181,7 +181,7 @@ namespace HVProfilerProHVSRProcessing
             {
             }
 
-            // Return floag
+            // Return flag
             return bIsValid;
         }
 
@@ -577,15 +577,15 @@ namespace HVProfilerProHVSRProcessing
                 labelProcessingStage.Text = "Get number of data in database";
                 int nData = 0;
                 int nSampRate = 0;
-                int fieldSymbol = 0;
-                int nIndex = 0;
+                int iChanType = 0;
+                int nLineSampRate = 0;
                 minDuration = 10000;
                 maxDuration = -10000;
-                int sampRateSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "SampleRate", Constant.GS_LONG, ref fieldSymbol, -1);
+                int sampRateSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "SampleRate", Constant.GS_LONG, ref iChanType, -1);
                 CVV sampRateVV = CVV.CreateExt(Constant.GS_LONG, 0);
-                int durationSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "Duration", Constant.GS_LONG, ref fieldSymbol, -1);
+                int durationSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "Duration", Constant.GS_LONG, ref iChanType, -1);
                 CVV durationVV = CVV.CreateExt(Constant.GS_LONG, 0);
-                int tSliceSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "TimeSlice", Constant.GS_LONG, ref fieldSymbol, -1);
+                int tSliceSymb = OasisAPI.OasisAPIutilities.FindAndLockChannel(hDB, "TimeSlice", Constant.GS_LONG, ref iChanType, -1);
                 CVV tSliceVV = CVV.CreateExt(Constant.GS_LONG, 0);
                 for (int i = 0; i < nLines; i++)
                 {
@@ -593,9 +593,9 @@ namespace HVProfilerProHVSRProcessing
                     hDB.LockSymb(lineSymb, ESYMBTABLELOCK.DB_LOCK_READONLY, -1);
                     nData += hDB.iGetChannelLength(lineSymb, sampRateSymb);
                     hDB.GetChanVV(lineSymb, sampRateSymb, sampRateVV);
-                    nIndex = sampRateVV.iGetInt(0);
-                    if (nIndex > nSampRate)
-                        nSampRate = nIndex;
+                    nLineSampRate = sampRateVV.iGetInt(0);
+                    if (nLineSampRate > nSampRate)
+                        nSampRate = nLineSampRate;
 
                     hDB.GetChanVV(lineSymb, durationSymb, durationVV);
                     hDB.GetChanVV(lineSymb, tSliceSymb, tSliceVV);
@@ -771,7 +771,7 @@ namespace HVProfilerProHVSRProcessing
                 labelProcessingStage.Text = "Set up the FFT";
                 ComplexFourierTransformation trans = new ComplexFourierTransformation();
                 double[] data = new double[nPOTSpect];
-                double iError = 0.0, slope = 0.0, intercept = 0.0;
+                double rSquared = 0.0, slope = 0.0, intercept = 0.0;
                 Complex[] cData = new Complex[nPOTSpect];
                 double[] spect = new double[nPOTSpect];
                 double[,] tSpect = new double[4, nPOTSpect];
@@ -809,7 +809,7 @@ namespace HVProfilerProHVSRProcessing
                     //Init periodogram data
                     Array.Clear(data, 0, nPOTSpect);
 
-                    iError = 0.0;
+                    rSquared = 0.0;
                     slope = 0.0;
                     intercept = 0.0;
 
@@ -829,7 +829,7 @@ namespace HVProfilerProHVSRProcessing
 
                     int iPos = -1;          // pointer to position along the line
                     int nPosition = -1;     // pointer to position in transformation vv
-                    int nstation = 0;
+                    int nUsedSlices = 0;
                     for (int iStat = 0; iStat < nDBstations; iStat++)
                     {
                         nPosition = uniqueInt[iStat];
@@ -846,7 +846,6 @@ namespace HVProfilerProHVSRProcessing
                         hVVSpectrumFilter.SetInt(nPosition, smoothType);
                         hVVSpectrumFilterWidth.SetInt(nPosition, smoothingWidth);
 
-                        double component;
                         //Check if this time slice should be used to create HVSR
                         if (hVVTimeSlice.iGetInt(nPosition) != 0)
                         {
@@ -866,14 +865,13 @@ namespace HVProfilerProHVSRProcessing
 
                                     for (int j = 0; j < numWindowSamps; j++)
                                     {
-                                        component = hVAvXYZ[iChan].rGetReal(nPosition, iRep * numWindowSamps + j);
-                                        data[j] = component;
+                                        data[j] = hVAvXYZ[iChan].rGetReal(nPosition, iRep * numWindowSamps + j);
                                     }
 
                                     //de-trend the horizontal component
                                     if (bDetrend)
                                     {
-                                        WDUtils.LinearRegression(timeBase, data, 0, numWindowSamps, out iError, out intercept, out slope);
+                                        WDUtils.LinearRegression(timeBase, data, 0, numWindowSamps, out rSquared, out intercept, out slope);
                                         if (doLog)
                                             logtext.WriteLine("Regression: " + intercept.ToString("0.000000") + " " + slope.ToString("0.000000") + Environment.NewLine);
                                         for (int j = 0; j < numWindowSamps; j++)
@@ -972,7 +970,7 @@ namespace HVProfilerProHVSRProcessing
                                     {
                                         if (doLog)
                                             logtext.WriteLine("Store H/V in the VA" + Environment.NewLine);
-                                        nstation++;
+                                        nUsedSlices++;
                                         for (int j = 1; j < nPOTStore; j++)
                                         {
                                             tTotalSpect[3, j] = tTotalSpect[3, j] + tSpect[3, j];
@@ -997,9 +995,9 @@ namespace HVProfilerProHVSRProcessing
                                 {
                                     for (int j = nPotStart; j < nPOTStore; j++)
                                     {
-                                        if (nstation > 0)
+                                        if (nUsedSlices > 0)
                                         {
-                                            tTotalSpect[iChan, j] = tTotalSpect[iChan, j] / nstation;
+                                            tTotalSpect[iChan, j] = tTotalSpect[iChan, j] / nUsedSlices;
                                             
                                         }
                                         else
@@ -1012,9 +1010,9 @@ namespace HVProfilerProHVSRProcessing
 
                                 for (int j = 0; j < nPOTStore; j++)
                                 {
-                                    if (nstation > 0)
+                                    if (nUsedSlices > 0)
                                     {
-                                        tTotalSpect[3, j] = tTotalSpect[3, j] / nstation;
+                                        tTotalSpect[3, j] = tTotalSpect[3, j] / nUsedSlices;
                                         
                                     }
                                     else
@@ -1028,7 +1026,7 @@ namespace HVProfilerProHVSRProcessing
                             }
                             iPos = nPosition;
 
-                            nstation = 0;
+                            nUsedSlices = 0;
                             Array.Clear(tTotalSpect, 0, tTotalSpect.Length);
                         }
 
