@@ -98,9 +98,9 @@ namespace HVProfilerProHGenerateHVSRGrid
 
             this.EndGrowFormDuringTranslation();
 
-            CEDB v_db = CEDB.Current();
+            CEDB v_edb = CEDB.Current();
             String v_dbName = "";
-            v_db.IGetName(ref v_dbName);
+            v_edb.IGetName(ref v_dbName);
 
             if (v_dbName != "")
             {
@@ -222,7 +222,7 @@ namespace HVProfilerProHGenerateHVSRGrid
             // Local variables
             CEDB v_edb = null;
             CDB v_db = null;
-            bool v_dbChanWasOpen = false;
+            bool v_dbWasOpen = false;
             CLST v_lstLines = null;
             System.IO.StreamWriter v_log = null;
 
@@ -248,7 +248,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         if (v_edb.iIsLocked() == 1)
                             v_edb.UnLock();
                         v_db = v_edb.Lock();
-                        v_dbChanWasOpen = true;
+                        v_dbWasOpen = true;
                     }
                     else
                     {
@@ -262,7 +262,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_db = CDB.Open(v_dbName, "SUPER", "");
                         // Delete channel symbol table
                         v_db.DelLine0();
-                        v_dbChanWasOpen = false;
+                        v_dbWasOpen = false;
                     }
                 }
                 catch (Exception exDb)
@@ -287,7 +287,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 {
                     MessageBox.Show("The specified station spacing is invalid", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
-                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                    release_database(v_dbWasOpen, v_edb, v_db, v_log);
                     return;
                 }
                 
@@ -301,7 +301,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                     {
                         MessageBox.Show("The specified velocity is invalid", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         buttonProcessData.Enabled = true;
-                        release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                        release_database(v_dbWasOpen, v_edb, v_db, v_log);
                         return;
                     }
                 }
@@ -319,12 +319,11 @@ namespace HVProfilerProHGenerateHVSRGrid
                 CVV v_deltaFVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
                 CVV v_horizonFreqVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
 
-                CVA[] v_v = new CVA[4];
-                int[] v_p = new int[4] { 0, 0, 0, 0 };
-                int[] v_channelSymbols = new int[] { -1, -1, -1, -1 };
+                CVA[] v_spectVA = new CVA[4];
+                int[] v_channelIndex = new int[] { -1, -1, -1, -1 };
 
                 CVV v_spectrumVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
-                CVV v_hvRatioVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
+                CVV v_resampledVV = CVV.CreateExt(Constant.GS_DOUBLE, 0);
 
                 if (v_generateLog)
                 {
@@ -355,28 +354,28 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                     if (v_channelName == "vXSpect")
                     {
-                        v_channelSymbols[0] = i;
+                        v_channelIndex[0] = i;
                     }
                     else if (v_channelName == "vYSpect")
                     {
-                        v_channelSymbols[1] = i;
+                        v_channelIndex[1] = i;
                     }
                     else if (v_channelName == "vZSpect")
                     {
-                        v_channelSymbols[2] = i;
+                        v_channelIndex[2] = i;
                     }
                     else if (v_channelName == "HVSpect")
                     {
-                        v_channelSymbols[3] = i;
+                        v_channelIndex[3] = i;
                     }
                 }
-                if ((!(v_channelSymbols[0] >= 0 && v_channelSymbols[1] >= 0 && v_channelSymbols[2] >= 0)) || (v_channelSymbols[3] < 0))
+                if ((!(v_channelIndex[0] >= 0 && v_channelIndex[1] >= 0 && v_channelIndex[2] >= 0)) || (v_channelIndex[3] < 0))
                 {
                     if (v_generateLog)
                         v_log.WriteLine("The specified database does not have the required spectral data channels" + Environment.NewLine);
                     MessageBox.Show("The specified database does not have the required spectral data channels", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
-                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                    release_database(v_dbWasOpen, v_edb, v_db, v_log);
                     return;
                 }
 
@@ -397,7 +396,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("The specified database does not contain any lines" + Environment.NewLine);
                     MessageBox.Show("The specified database does not contain any lines", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
-                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                    release_database(v_dbWasOpen, v_edb, v_db, v_log);
                     return;
                 }
 
@@ -405,12 +404,12 @@ namespace HVProfilerProHGenerateHVSRGrid
                 labelProcessingStage.Text = "Get number of data in database";
 
                 int v_totalSize = 0;
-                int v_maxStation = 0;
-                int v_totalSpectralData = 0;
+                int v_maxSampleRate = 0;
+                int v_chanType = 0;
                 int v_sampleRate = 0;
 
                 // Find the channel "SampleRate" and lock it
-                int v_sampleRateChanSymb = OasisAPIutilities.FindAndLockChannel(v_db, "SampleRate", Constant.GS_LONG, ref v_totalSpectralData, -1);
+                int v_sampleRateChanSymb = OasisAPIutilities.FindAndLockChannel(v_db, "SampleRate", Constant.GS_LONG, ref v_chanType, -1);
                 for (int l = 0; l < v_numLines; l++)
                 {
                     v_lstLines.GtSymbItem(l, ref v_lineName, ref v_lineSymb);
@@ -420,8 +419,8 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                     v_db.GetChanVV(v_lineSymb, v_sampleRateChanSymb, v_sampleRateVV);
                     v_sampleRate = v_sampleRateVV.iGetInt(0);
-                    if (v_sampleRate > v_maxStation)
-                        v_maxStation = v_sampleRate;
+                    if (v_sampleRate > v_maxSampleRate)
+                        v_maxSampleRate = v_sampleRate;
 
                     v_db.UnLockSymb(v_lineSymb);
                 }
@@ -434,13 +433,13 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("The specified database does not contain any data" + Environment.NewLine);
                     MessageBox.Show("The specified database does not contain any data", "Invalid Database", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     buttonProcessData.Enabled = true;
-                    release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                    release_database(v_dbWasOpen, v_edb, v_db, v_log);
                     return;
                 }
                 if (v_generateLog)
                 {
                     v_log.WriteLine("Total number of data values: " + v_totalSize.ToString("0") + Environment.NewLine);
-                    v_log.WriteLine("Sample Rate: " + v_maxStation.ToString("0") + Environment.NewLine);
+                    v_log.WriteLine("Sample Rate: " + v_maxSampleRate.ToString("0") + Environment.NewLine);
                 }
 
                 infoLabelLine.Visible = true;
@@ -469,13 +468,13 @@ namespace HVProfilerProHGenerateHVSRGrid
                     int v_deltaFSymb = OasisAPIutilities.ReadChannelVV(v_db, "DeltaF", Constant.GS_DOUBLE, v_lineSymb, v_deltaFVV, -1);
                     int v_horizonFreqSymb = OasisAPIutilities.ReadChannelVV(v_db, "HorizonFreq", Constant.GS_DOUBLE, v_lineSymb, v_horizonFreqVV, -1);
 
-                    int[] v_vvSymb = new int[] { -1, -1, -1, -1 };
+                    int[] v_vaSymb = new int[] { -1, -1, -1, -1 };
                     string[] v_chanName = new string[] { "vXSpect", "vYSpect", "vZSpect", "HVSpect" };
                     int v_len = 0;
                     // Load the spectral data
                     for (int j = 0; j < 4; j++)
                     {
-                        v_vvSymb[j] = OasisAPIutilities.ReadChannelVA(v_db, v_chanName[j], Constant.GS_DOUBLE, v_lineSymb, ref v_v[j], ref v_len, -1);
+                        v_vaSymb[j] = OasisAPIutilities.ReadChannelVA(v_db, v_chanName[j], Constant.GS_DOUBLE, v_lineSymb, ref v_spectVA[j], ref v_len, -1);
                     }
                     if (v_generateLog)
                         v_log.WriteLine("Load the spectral data: " + v_len.ToString("0") + Environment.NewLine);
@@ -483,25 +482,25 @@ namespace HVProfilerProHGenerateHVSRGrid
                     int v_noOfStations = v_stationVV.iLength();
 
                     // Set len of all VAs
-                    v_v[0].SetLn(v_noOfStations);
-                    v_v[1].SetLn(v_noOfStations);
-                    v_v[2].SetLn(v_noOfStations);
-                    v_v[3].SetLn(v_noOfStations);
+                    v_spectVA[0].SetLn(v_noOfStations);
+                    v_spectVA[1].SetLn(v_noOfStations);
+                    v_spectVA[2].SetLn(v_noOfStations);
+                    v_spectVA[3].SetLn(v_noOfStations);
 
                     int v_noOfUsedDataStations = 0;
                     // find min and max station
                     double v_stationTest = 0;
                     double v_minStation = v_stationVV.rGetReal(0);
-                    double v_maxStationValue = v_minStation;
-                    for (int k = 0; k < v_v[0].iLen(); k++)
+                    double v_maxStation = v_minStation;
+                    for (int k = 0; k < v_spectVA[0].iLen(); k++)
                     {
                         if (v_timeSliceVV.iGetInt(k) == 0)
                         {
                             v_noOfUsedDataStations++;
                             v_stationTest = v_stationVV.rGetReal(k);
-                            if (v_stationTest > v_maxStationValue)
+                            if (v_stationTest > v_maxStation)
                             {
-                                v_maxStationValue = v_stationTest;
+                                v_maxStation = v_stationTest;
                             }
                             else
                             {
@@ -513,10 +512,10 @@ namespace HVProfilerProHGenerateHVSRGrid
                         }
                     }
 
-                    v_noOfUsedDataStations = Convert.ToInt32(v_maxStationValue - v_minStation) + 1;
+                    v_noOfUsedDataStations = Convert.ToInt32(v_maxStation - v_minStation) + 1;
 
                     if (v_generateLog)
-                        v_log.WriteLine("Num/Min/Max Station: " + v_noOfUsedDataStations.ToString("0") + " " + v_minStation.ToString("0.0") + " " + v_maxStationValue.ToString("0.0") + Environment.NewLine);
+                        v_log.WriteLine("Num/Min/Max Station: " + v_noOfUsedDataStations.ToString("0") + " " + v_minStation.ToString("0.0") + " " + v_maxStation.ToString("0.0") + Environment.NewLine);
 
                     if (v_noOfUsedDataStations <= 1)
                     {
@@ -529,10 +528,10 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                     double v_deltaF = v_deltaFVV.rGetReal(0);
 
-                    double v_hvRatioOctave = 0.125;
+                    double v_lowestFreq = 0.125;
                     if (v_use_velocity)
                     {
-                        v_hvRatioOctave = 0.25;
+                        v_lowestFreq = 0.25;
                     }
 
                     double v_nyquist = v_len * v_deltaF;
@@ -549,7 +548,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                     }
                     else
                     {
-                        v_fmin = -(v_velocity / v_hvRatioOctave) / 4.0;
+                        v_fmin = -(v_velocity / v_lowestFreq) / 4.0;
                         v_fmax = -(v_velocity / v_nyquist) / 4.0;
                         v_deltalogF = (v_fmax - v_fmin) / v_freqNum;
                     }
@@ -558,7 +557,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                         v_log.WriteLine("Log Frequency range: " + v_fmin.ToString("0.00") + " " + v_fmax.ToString("0.00") + " " + v_deltalogF.ToString("0.000000") + Environment.NewLine);
 
                     double v_f = 0;
-                    double v_lnf = 0;
+                    double v_rowY = 0;
                     int v_index = 0;
 
 
@@ -580,13 +579,13 @@ namespace HVProfilerProHGenerateHVSRGrid
                             v_log.WriteLine("set up the hVVSpectCol column: " + v_len.ToString("0") + Environment.NewLine);
 
                         v_spectrumVV.SetLen(v_freqNum);
-                        v_hvRatioVV.SetLen(v_freqNum);
+                        v_resampledVV.SetLen(v_freqNum);
 
                         int v_station_xValue = 0;
 
                         // distribute the spectra to the grid points
 
-                        for (int j = 0; j < v_v[0].iLen(); j++)
+                        for (int j = 0; j < v_spectVA[0].iLen(); j++)
                         {
                             if (v_timeSliceVV.iGetInt(j) == 0)
                             {
@@ -598,27 +597,27 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                                 if (v_generateLog)
                                     v_log.WriteLine("Read the spectral data into the VV: " + v_len.ToString("0") + Environment.NewLine);
-                                v_v[comp].GetVV(j, 0, v_spectrumVV);
+                                v_spectVA[comp].GetVV(j, 0, v_spectrumVV);
 
-                                v_hvRatioVV.FillReal(Constant.rDUMMY);
+                                v_resampledVV.FillReal(Constant.rDUMMY);
 
                                 for (int i = 0; i < v_freqNum; i++)
                                 {
                                     if (!v_use_velocity)
                                     {
-                                        v_lnf = v_fmin + i * v_deltalogF;
-                                        v_f = Math.Pow(10.0, v_lnf);
+                                        v_rowY = v_fmin + i * v_deltalogF;
+                                        v_f = Math.Pow(10.0, v_rowY);
                                         v_index = Convert.ToInt32(v_f / v_deltaF);
                                     }
                                     else
                                     {
-                                        v_lnf = v_fmin + i * v_deltalogF;
-                                        v_f = -(v_velocity / v_lnf / 4);
+                                        v_rowY = v_fmin + i * v_deltalogF;
+                                        v_f = -(v_velocity / v_rowY / 4);
                                         v_index = Convert.ToInt32(v_f / v_deltaF);
                                     }
                                     if (v_index >= 0 & v_index < v_len)
                                     {
-                                        v_hvRatioVV.SetReal(i, v_spectrumVV.rGetReal(v_index));
+                                        v_resampledVV.SetReal(i, v_spectrumVV.rGetReal(v_index));
                                         v_data_array[i,v_station_xValue] = (float)v_spectrumVV.rGetReal(v_index);
                                     }
                                 }
@@ -627,7 +626,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                                     v_log.WriteLine("save the spectral data into the GG: " + v_spectrumVV.iLength().ToString("0") + Environment.NewLine);
                             }
 
-                            int v_prog = comp * 25 + j * 25 / v_v[0].iLen();
+                            int v_prog = comp * 25 + j * 25 / v_spectVA[0].iLen();
                             progressBar_Process.Value = v_prog;
                             Application.DoEvents();
                         }
@@ -681,7 +680,7 @@ namespace HVProfilerProHGenerateHVSRGrid
 
                 for (int i = 0; i < 4; i++)
                 {
-                    v_v[i].Dispose();
+                    v_spectVA[i].Dispose();
                 }
 
                 v_dataMaskVV.Dispose();
@@ -695,11 +694,11 @@ namespace HVProfilerProHGenerateHVSRGrid
                 v_sampleRateVV.Dispose();
                 v_deltaFVV.Dispose();
                 v_spectrumVV.Dispose();
-                v_hvRatioVV.Dispose();
+                v_resampledVV.Dispose();
                 v_LSTsymb.Dispose();
                 v_lstLines.Dispose();
 
-                if (v_dbChanWasOpen)
+                if (v_dbWasOpen)
                 {
                     v_edb.UnLock();
                     v_edb.LoadAllChans();
@@ -725,7 +724,7 @@ namespace HVProfilerProHGenerateHVSRGrid
                 if (ex.Message.Length > 0)
                     MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 CSYS.iClearErrAP();
-                release_database(v_dbChanWasOpen, v_edb, v_db, v_log);
+                release_database(v_dbWasOpen, v_edb, v_db, v_log);
             }
             buttonProcessData.Enabled = true;
 
@@ -734,11 +733,11 @@ namespace HVProfilerProHGenerateHVSRGrid
         /// <summary>
         /// Releases the database (unlocks it when it was loaded, otherwise closes it) and closes the log
         /// </summary>
-        private void release_database(bool v_dbChanWasOpen, CEDB v_edb, CDB v_db, System.IO.StreamWriter v_log)
+        private void release_database(bool v_dbWasOpen, CEDB v_edb, CDB v_db, System.IO.StreamWriter v_log)
         {
             try
             {
-                if (v_dbChanWasOpen)
+                if (v_dbWasOpen)
                     v_edb.UnLock();
                 else if (v_db != null)
                     v_db.Dispose();
